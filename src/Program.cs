@@ -146,8 +146,8 @@ namespace uget
             }
             else
             {
-                // This drops the first five characters, so "OK:  done" prints as "done".
-                Console.WriteLine(responsedata.Substring(5));
+                // This prints what follows the "OK:" marker and its spaces, so "OK:  done" prints as "done".
+                Console.WriteLine(responsedata.Substring(responsedata.IndexOf("OK:", StringComparison.Ordinal) + 3).TrimStart(' '));
             }
 
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 // Starts stubs/panel.py on a free loopback port for the tests, and stops it after them.
@@ -83,6 +84,25 @@ public class UgetTests : IClassFixture<Panel>
     public void InstallSendsAllThreeOptionsWithTypedCasing()
     {
         Assert.Equal((0, "c=Install o1=game1 o2= o3=27015"), Command("Install", "game1", "", "27015"));
+    }
+
+    [Fact]
+    public void ReplyOfOnlyTheMarkerPrintsAnEmptyLine()
+    {
+        string url = "http://127.0.0.1:" + Panel.FreePort() + "/";
+        using var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                var response = listener.GetContext().Response;
+                response.OutputStream.Write("OK:"u8);
+                response.Close();
+            }
+        });
+        Assert.Equal((0, ""), Uget(url, "admin", "secret", "7", "restart"));
     }
 
     [Fact]
