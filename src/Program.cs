@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Linq;
 using System.Net;
 using System.Text;
 
@@ -71,7 +70,7 @@ namespace uget
                 NVC.Add("i", serverid);
                 NVC.Add("c", "alive");
 
-                responsedata = System.Text.Encoding.UTF8.GetString(wc.UploadValues(new Uri(new Uri(url), "api.ashx"), NVC));
+                responsedata = Encoding.UTF8.GetString(wc.UploadValues(new Uri(new Uri(url), "api.ashx"), NVC));
             }
             catch (Exception ex)
             {
@@ -130,7 +129,7 @@ namespace uget
                         break;
                 }
 
-                responsedata = System.Text.Encoding.UTF8.GetString(wc.UploadValues(new Uri(new Uri(url), "api.ashx"), NVC));
+                responsedata = Encoding.UTF8.GetString(wc.UploadValues(new Uri(new Uri(url), "api.ashx"), NVC));
             }
             catch (Exception ex)
             {
